@@ -111,9 +111,10 @@ namespace PhotoCollage.Tests
         }
 
         /// <summary>
-        /// Starts stubs/server.py on a free port with the given current version.
+        /// Starts stubs/server.py on a free port with the given current version; returns the
+        /// requests it prints.
         /// </summary>
-        protected void StartServer(string version)
+        protected StreamReader StartServer(string version)
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "stubs", "server.py")))
@@ -131,6 +132,7 @@ namespace PhotoCollage.Tests
             cleanups.Add(new Stopper(server));
             server.StandardOutput.ReadLine();
             Config.startupDistantURL = "http://127.0.0.1:" + port + "/";
+            return server.StandardOutput;
         }
 
         private static int FreePort()

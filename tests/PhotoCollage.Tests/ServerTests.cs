@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace PhotoCollage.Tests
@@ -7,11 +8,15 @@ namespace PhotoCollage.Tests
         [Fact]
         public void NewerVersionOnTheServerIsSentToTheEditor()
         {
-            StartServer("9.1.0");
+            StreamReader requests = StartServer("9.1.0");
             MainForm form = StartMainForm();
 
             form.StartupDistant();
             Assert.True(form.newAppVersionAvailable);
+            string request = requests.ReadLine();
+            Assert.Contains("\"action\": \"startup\"", request);
+            Assert.Contains("\"appOs\": \"" + Util.GetFriendlyOsName() + "\"", request);
+            Assert.Contains("\"appLang\": \"en\", \"appVersion\": \"1.0.0\"", request);
 
             form.browser.CallFromPage("initialized {\"pluginID\": \"editor\"}");
             Assert.Contains("window['editor'].sendToSwf({\"method\":\"setNewAppVersion\",\"appDistantVersion\":\"9.1.0\"});", editor.ToString());
