@@ -43,7 +43,7 @@ namespace CefSharp
 
     public class LoadingStateChangedEventArgs : EventArgs
     {
-        public bool IsLoading { get; set; }
+        public bool IsLoading { get; }
     }
 
     public interface IMenuModel
