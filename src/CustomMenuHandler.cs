@@ -38,10 +38,10 @@ namespace PhotoCollage
                 model.Clear();
             }
 
-            model.AddItem(CefMenuCommand.FirstUserCmd + 0, Resources.Strings.DisplayMenuRightItem + " 90%");
-            model.AddItem(CefMenuCommand.FirstUserCmd + 1, Resources.Strings.DisplayMenuRightItem + " 100%");
-            model.AddItem(CefMenuCommand.FirstUserCmd + 2, Resources.Strings.DisplayMenuRightItem + " 110%");
-            model.AddItem(CefMenuCommand.FirstUserCmd + 3, Resources.Strings.DisplayMenuRightItem + " 120%");
+            model.AddCheckItem(CefMenuCommand.FirstUserCmd + 0, Resources.Strings.DisplayMenuRightItem + " 90%");
+            model.AddCheckItem(CefMenuCommand.FirstUserCmd + 1, Resources.Strings.DisplayMenuRightItem + " 100%");
+            model.AddCheckItem(CefMenuCommand.FirstUserCmd + 2, Resources.Strings.DisplayMenuRightItem + " 110%");
+            model.AddCheckItem(CefMenuCommand.FirstUserCmd + 3, Resources.Strings.DisplayMenuRightItem + " 120%");
 
             // Floats are compared exactly, so an item is checked only when GetAppScale returns
             // exactly that value.
@@ -57,7 +57,7 @@ namespace PhotoCollage
             int idx = 1;
             foreach (KeyValuePair<string, string> entry in mainForm.languages)
             {
-                model.AddItem(CefMenuCommand.FirstUserCmd + 10 + idx, entry.Value);
+                model.AddCheckItem(CefMenuCommand.FirstUserCmd + 10 + idx, entry.Value);
                 model.SetChecked(CefMenuCommand.FirstUserCmd + 10 + idx, entry.Key.Equals(System.Threading.Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName));
                 idx++;
             }

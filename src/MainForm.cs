@@ -272,7 +272,7 @@ namespace PhotoCollage
                     appSize.Height = (int)(this.appSize.Height * zoom);
                 }
 
-                if (!container1.Equals(appSize))
+                if (!container1.Size.Equals(appSize))
                 {
                     container1.Size = appSize;
                     this.ClientSize = appSize;
@@ -516,17 +516,18 @@ namespace PhotoCollage
                     };
 
                     byte[] jpgByteArray = Convert.FromBase64String(Util.FixBase64ForImage(parameters["imageBase64"]));
-                    MemoryStream jpgStream = new MemoryStream(jpgByteArray);
-                    Bitmap bitImage = new Bitmap(Image.FromStream(jpgStream));
-
-                    this.mainForm.Invoke(new MethodInvoker(() =>
+                    using (MemoryStream jpgStream = new MemoryStream(jpgByteArray))
+                    using (Image image = Image.FromStream(jpgStream))
+                    using (Bitmap bitImage = new Bitmap(image))
                     {
-                        if (dialog.ShowDialog() == DialogResult.OK && dialog.FileName != "")
+                        this.mainForm.Invoke(new MethodInvoker(() =>
                         {
-                            bitImage.Save(dialog.FileName, format.Equals("png") ? System.Drawing.Imaging.ImageFormat.Png : System.Drawing.Imaging.ImageFormat.Jpeg);
-                            bitImage.Dispose();
-                        }
-                    }));
+                            if (dialog.ShowDialog() == DialogResult.OK && dialog.FileName != "")
+                            {
+                                bitImage.Save(dialog.FileName, format.Equals("png") ? System.Drawing.Imaging.ImageFormat.Png : System.Drawing.Imaging.ImageFormat.Jpeg);
+                            }
+                        }));
+                    }
                 }
                 catch (Exception e)
                 {
@@ -550,10 +551,11 @@ namespace PhotoCollage
             {
                 try
                 {
-                    RegistryKey rK = Registry.CurrentUser.OpenSubKey("Software", true);
-                    rK.CreateSubKey(Config.appRegistryName);
-                    rK = rK.OpenSubKey(Config.appRegistryName, true);
-                    rK.SetValue("Lang", langKey);
+                    using (RegistryKey software = Registry.CurrentUser.OpenSubKey("Software", true))
+                    using (RegistryKey rK = software.CreateSubKey(Config.appRegistryName))
+                    {
+                        rK.SetValue("Lang", langKey);
+                    }
                 }
                 catch (Exception e) { }
             }
@@ -581,7 +583,7 @@ namespace PhotoCollage
             try
             {
                 string regPath = Path.Combine("Software", Config.appRegistryName);
-                RegistryKey rK = Registry.CurrentUser.OpenSubKey(regPath, false);
+                using (RegistryKey rK = Registry.CurrentUser.OpenSubKey(regPath, false))
                 if (rK != null)
                 {
                     object regValue = rK.GetValue("Lang");
@@ -612,7 +614,7 @@ namespace PhotoCollage
             try
             {
                 string regPath = Path.Combine("Software", Config.appRegistryName);
-                RegistryKey rK = Registry.CurrentUser.OpenSubKey(regPath, false);
+                using (RegistryKey rK = Registry.CurrentUser.OpenSubKey(regPath, false))
                 if (rK != null)
                 {
                     object regValue = rK.GetValue("Zoom");
@@ -636,11 +638,12 @@ namespace PhotoCollage
         {
             try
             {
-                RegistryKey rK = Registry.CurrentUser.OpenSubKey("Software", true);
-                rK.CreateSubKey(Config.appRegistryName);
-                rK = rK.OpenSubKey(Config.appRegistryName, true);
-                // Stored in percent, the form GetAppScale reads back.
-                rK.SetValue("Zoom", (scale * 100).ToString());
+                using (RegistryKey software = Registry.CurrentUser.OpenSubKey("Software", true))
+                using (RegistryKey rK = software.CreateSubKey(Config.appRegistryName))
+                {
+                    // Stored in percent, the form GetAppScale reads back.
+                    rK.SetValue("Zoom", (scale * 100).ToString());
+                }
 
                 // The cache changes immediately, so the menu checks show the new choice before the
                 // restart applies it.
@@ -770,17 +773,17 @@ namespace PhotoCollage
 
             menuId = (int)CefMenuCommand.UserFirst;
             menuTitle = Resources.Strings.DisplayMenuRightItem + " 100%";
-            model.AddItem((CefMenuCommand)menuId, menuTitle);
+            model.AddCheckItem((CefMenuCommand)menuId, menuTitle);
             model.SetChecked((CefMenuCommand)menuId, this.mainForm.GetAppScale() == 1f);
 
             menuId = (int)CefMenuCommand.UserFirst + 1;
             menuTitle = Resources.Strings.DisplayMenuRightItem + " 110%";
-            model.AddItem((CefMenuCommand)menuId, menuTitle);
+            model.AddCheckItem((CefMenuCommand)menuId, menuTitle);
             model.SetChecked((CefMenuCommand)menuId, this.mainForm.GetAppScale() == 1.1f);
 
             menuId = (int)CefMenuCommand.UserFirst + 2;
             menuTitle = Resources.Strings.DisplayMenuRightItem + " 120%";
-            model.AddItem((CefMenuCommand)menuId, menuTitle);
+            model.AddCheckItem((CefMenuCommand)menuId, menuTitle);
             model.SetChecked((CefMenuCommand)menuId, this.mainForm.GetAppScale() == 1.2f);
 
 
@@ -793,7 +796,7 @@ namespace PhotoCollage
                 // UserFirst + 12. OnContextMenuCommand maps them back using the same order.
                 menuId = (int)CefMenuCommand.UserFirst + 10 + j;
                 menuTitle = item.Value;
-                model.AddItem((CefMenuCommand)menuId, menuTitle);
+                model.AddCheckItem((CefMenuCommand)menuId, menuTitle);
                 model.SetChecked((CefMenuCommand)menuId, item.Key.Equals(Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName));
                 j++;
             }

@@ -52,7 +52,7 @@ namespace PhotoCollage
         {
             try
             {
-                RegistryKey rK = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", false);
+                using (RegistryKey rK = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", false))
                 if (rK != null && rK.GetValue("ProductName") != null)
                 {
                     return (string)rK.GetValue("ProductName");

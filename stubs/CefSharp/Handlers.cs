@@ -53,6 +53,7 @@ namespace CefSharp
         bool Remove(CefMenuCommand commandId);
         bool Clear();
         bool AddItem(CefMenuCommand commandId, string label);
+        bool AddCheckItem(CefMenuCommand commandId, string label);
         bool AddSeparator();
         bool SetChecked(CefMenuCommand commandId, bool isChecked);
     }
@@ -71,6 +72,7 @@ namespace CefSharp
         public string Label;
         public bool Checked;
         public bool IsSeparator;
+        public bool IsCheckItem;
     }
 
     /// <summary>
@@ -107,16 +109,25 @@ namespace CefSharp
             return true;
         }
 
+        public bool AddCheckItem(CefMenuCommand commandId, string label)
+        {
+            Items.Add(new MenuItem { CommandId = commandId, Label = label, IsCheckItem = true });
+            return true;
+        }
+
         public bool AddSeparator()
         {
             Items.Add(new MenuItem { CommandId = (CefMenuCommand)(-1), IsSeparator = true });
             return true;
         }
 
+        /// <summary>
+        /// As in CefSharp, only a check item takes the check state; a plain item ignores it.
+        /// </summary>
         public bool SetChecked(CefMenuCommand commandId, bool isChecked)
         {
             MenuItem item = Find(commandId);
-            if (item == null)
+            if (item == null || !item.IsCheckItem)
             {
                 return false;
             }
