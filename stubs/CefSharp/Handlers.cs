@@ -52,7 +52,6 @@ namespace CefSharp
         CefMenuCommand GetCommandIdAt(int index);
         bool Remove(CefMenuCommand commandId);
         bool Clear();
-        bool AddItem(CefMenuCommand commandId, string label);
         bool AddCheckItem(CefMenuCommand commandId, string label);
         bool AddSeparator();
         bool SetChecked(CefMenuCommand commandId, bool isChecked);
