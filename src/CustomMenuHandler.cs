@@ -38,62 +38,62 @@ namespace PhotoCollage
                 model.Clear();
             }
 
-            model.AddCheckItem(CefMenuCommand.FirstUserCmd + 0, Resources.Strings.DisplayMenuRightItem + " 90%");
-            model.AddCheckItem(CefMenuCommand.FirstUserCmd + 1, Resources.Strings.DisplayMenuRightItem + " 100%");
-            model.AddCheckItem(CefMenuCommand.FirstUserCmd + 2, Resources.Strings.DisplayMenuRightItem + " 110%");
-            model.AddCheckItem(CefMenuCommand.FirstUserCmd + 3, Resources.Strings.DisplayMenuRightItem + " 120%");
+            model.AddCheckItem(CefMenuCommand.UserFirst + 0, Resources.Strings.DisplayMenuRightItem + " 90%");
+            model.AddCheckItem(CefMenuCommand.UserFirst + 1, Resources.Strings.DisplayMenuRightItem + " 100%");
+            model.AddCheckItem(CefMenuCommand.UserFirst + 2, Resources.Strings.DisplayMenuRightItem + " 110%");
+            model.AddCheckItem(CefMenuCommand.UserFirst + 3, Resources.Strings.DisplayMenuRightItem + " 120%");
 
             // Floats are compared exactly, so an item is checked only when GetAppScale returns
             // exactly that value.
-            model.SetChecked(CefMenuCommand.FirstUserCmd + 0, mainForm.GetAppScale() == 0.9f);
-            model.SetChecked(CefMenuCommand.FirstUserCmd + 1, mainForm.GetAppScale() == 1.0f);
-            model.SetChecked(CefMenuCommand.FirstUserCmd + 2, mainForm.GetAppScale() == 1.1f);
-            model.SetChecked(CefMenuCommand.FirstUserCmd + 3, mainForm.GetAppScale() == 1.2f);
+            model.SetChecked(CefMenuCommand.UserFirst + 0, mainForm.GetAppScale() == 0.9f);
+            model.SetChecked(CefMenuCommand.UserFirst + 1, mainForm.GetAppScale() == 1.0f);
+            model.SetChecked(CefMenuCommand.UserFirst + 2, mainForm.GetAppScale() == 1.1f);
+            model.SetChecked(CefMenuCommand.UserFirst + 3, mainForm.GetAppScale() == 1.2f);
 
             model.AddSeparator();
 
-            // Starting at 1 makes the first language FirstUserCmd+11, which is above the
-            // FirstUserCmd+10 threshold that OnContextMenuCommand treats as a language.
+            // Starting at 1 makes the first language UserFirst+11, which is above the
+            // UserFirst+10 threshold that OnContextMenuCommand treats as a language.
             int idx = 1;
             foreach (KeyValuePair<string, string> entry in mainForm.languages)
             {
-                model.AddCheckItem(CefMenuCommand.FirstUserCmd + 10 + idx, entry.Value);
-                model.SetChecked(CefMenuCommand.FirstUserCmd + 10 + idx, entry.Key.Equals(System.Threading.Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName));
+                model.AddCheckItem(CefMenuCommand.UserFirst + 10 + idx, entry.Value);
+                model.SetChecked(CefMenuCommand.UserFirst + 10 + idx, entry.Key.Equals(System.Threading.Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName));
                 idx++;
             }
         }
 
         public bool OnContextMenuCommand(IWebBrowser browserControl, IBrowser browser, IFrame frame, IContextMenuParams parameters, CefMenuCommand commandId, CefEventFlags eventFlags)
         {
-            if (commandId == CefMenuCommand.FirstUserCmd + 0)
+            if (commandId == CefMenuCommand.UserFirst + 0)
             {
                 mainForm.SetAppScale(0.9f);
                 mainForm.RestartAppMessage();
                 return true;
             }
-            else if (commandId == CefMenuCommand.FirstUserCmd + 1)
+            else if (commandId == CefMenuCommand.UserFirst + 1)
             {
                 mainForm.SetAppScale(1.0f);
                 mainForm.RestartAppMessage();
                 return true;
             }
-            else if (commandId == CefMenuCommand.FirstUserCmd + 2)
+            else if (commandId == CefMenuCommand.UserFirst + 2)
             {
                 mainForm.SetAppScale(1.1f);
                 mainForm.RestartAppMessage();
                 return true;
             }
-            else if (commandId == CefMenuCommand.FirstUserCmd + 3)
+            else if (commandId == CefMenuCommand.UserFirst + 3)
             {
                 mainForm.SetAppScale(1.2f);
                 mainForm.RestartAppMessage();
                 return true;
             }
-            else if (commandId > (CefMenuCommand.FirstUserCmd + 10))
+            else if (commandId > (CefMenuCommand.UserFirst + 10))
             {
-                // Undoes the +10+idx offset: FirstUserCmd+11 gives index 0, FirstUserCmd+13 gives
+                // Undoes the +10+idx offset: UserFirst+11 gives index 0, UserFirst+13 gives
                 // index 2.
-                int langIndex = ((int)commandId - (int)CefMenuCommand.FirstUserCmd) - 11; 
+                int langIndex = ((int)commandId - (int)CefMenuCommand.UserFirst) - 11; 
                 string key = mainForm.languages.Keys.ElementAt(langIndex);
                 // Invoke runs the language change on the thread that owns the form.
                 mainForm.Invoke(new MethodInvoker(() => {
