@@ -515,9 +515,9 @@ namespace PhotoCollage
                         FilterIndex = filterIndex,
                     };
 
-                    byte[] jpgByteArray = Convert.FromBase64String(Util.FixBase64ForImage(parameters["imageBase64"]));
-                    using (MemoryStream jpgStream = new MemoryStream(jpgByteArray))
-                    using (Image image = Image.FromStream(jpgStream))
+                    byte[] imageByteArray = Convert.FromBase64String(Util.FixBase64ForImage(parameters["imageBase64"]));
+                    using (MemoryStream imageStream = new MemoryStream(imageByteArray))
+                    using (Image image = Image.FromStream(imageStream))
                     using (Bitmap bitImage = new Bitmap(image))
                     {
                         this.mainForm.Invoke(new MethodInvoker(() =>
