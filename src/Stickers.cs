@@ -47,28 +47,25 @@ namespace PhotoCollage
                 return new Sticker[0];
             }
 
-            FileInfo[] Files = d.GetFilesByExtensions(new string[] { ".jpg", ".jpeg", ".gif", ".png" });
+            FileInfo[] files = d.GetFilesByExtensions(new string[] { ".jpg", ".jpeg", ".gif", ".png" });
 
             Regex regex = new Regex("^[0-9a-z_\\-\\.]+$", RegexOptions.IgnoreCase);
-            var names = Files.Where(path => regex.IsMatch(path.Name));
+            var validFiles = files.Where(file => regex.IsMatch(file.Name));
 
             if (order.Equals("desc"))
             {
-                names = names.OrderByDescending(f => f.Name);
+                validFiles = validFiles.OrderByDescending(f => f.Name);
             }
             else
             {
-                names = names.OrderBy(f => f.Name);
+                validFiles = validFiles.OrderBy(f => f.Name);
             }
 
-            Sticker[] stickers = new Sticker[names.Count()];
+            Sticker[] stickers = new Sticker[validFiles.Count()];
             int j = 0;
 
-            foreach (var file in names)
+            foreach (var file in validFiles)
             {
-                string name = Path.GetFullPath(directory).TrimEnd(Path.DirectorySeparatorChar);
-                string relPath = name.Split(Path.DirectorySeparatorChar).Last(); // remove path
-
                 // The URL is served by the scheme MainForm registers for this virtual domain.
                 string url = "http://" + virtualDomain + "/" + HttpUtility.UrlPathEncode(file.Name);
                 stickers[j] = new Sticker(file.Name, url);
@@ -148,7 +145,7 @@ namespace PhotoCollage
 
             Regex regex = new Regex("^[0-9]+$", RegexOptions.IgnoreCase);
             var maxFileObj = d.GetFilesByExtensions(new string[] { ".jpg", ".jpeg", ".gif", ".png" })
-                .Where(path => regex.IsMatch(Path.GetFileNameWithoutExtension(path.Name)))
+                .Where(file => regex.IsMatch(Path.GetFileNameWithoutExtension(file.Name)))
                 .Select(file => new
                 {
                     FileName = file.Name,
