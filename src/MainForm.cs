@@ -49,8 +49,8 @@ namespace PhotoCollage
             {"fr", "Français"},
         };
 
-        public Panel container1;
-        public Panel container2;
+        public Panel appContainer;
+        public Panel scrollContainer;
 
         private System.ComponentModel.IContainer components;
         private PictureBox loading;
@@ -166,19 +166,19 @@ namespace PhotoCollage
 
             this.BackColor = System.Drawing.ColorTranslator.FromHtml("#e4eef4");
 
-            // container1 holds the browser at the scaled design size. container2 fills the form
-            // and scrolls when the form is smaller than that.
-            container1 = new Panel();
-            container1.Size = appSize;
-            container1.Margin = new Padding(0);
-            container1.Location = new Point(0, 0);
-            container1.Controls.Add(browser);
+            // appContainer holds the browser at the scaled design size. scrollContainer fills the
+            // form and scrolls when the form is smaller than that.
+            appContainer = new Panel();
+            appContainer.Size = appSize;
+            appContainer.Margin = new Padding(0);
+            appContainer.Location = new Point(0, 0);
+            appContainer.Controls.Add(browser);
 
-            container2 = new Panel();
-            container2.Dock = DockStyle.Fill;
-            container2.AutoScroll = true;
-            this.Controls.Add(container2);
-            container2.Controls.Add(container1);
+            scrollContainer = new Panel();
+            scrollContainer.Dock = DockStyle.Fill;
+            scrollContainer.AutoScroll = true;
+            this.Controls.Add(scrollContainer);
+            scrollContainer.Controls.Add(appContainer);
 
             SetAppSize();
             SetAppLocation();
@@ -260,47 +260,47 @@ namespace PhotoCollage
         {
             if (WindowState == FormWindowState.Normal)
             {
-                Size appSize = container1.Size;
+                Size appSize = appContainer.Size;
                 float zoom = this.GetAppScale();
-                if (container1.Width != this.appSize.Width * zoom)
+                if (appContainer.Width != this.appSize.Width * zoom)
                 {
                     appSize.Width = (int)(this.appSize.Width * zoom);
                 }
 
-                if (container1.Height != this.appSize.Height * zoom)
+                if (appContainer.Height != this.appSize.Height * zoom)
                 {
                     appSize.Height = (int)(this.appSize.Height * zoom);
                 }
 
-                if (!container1.Size.Equals(appSize))
+                if (!appContainer.Size.Equals(appSize))
                 {
-                    container1.Size = appSize;
+                    appContainer.Size = appSize;
                     this.ClientSize = appSize;
                 }
             }
         }
 
         /// <summary>
-        /// Centres container1 inside container2 on each axis where there is spare room. For
+        /// Centres appContainer inside scrollContainer on each axis where there is spare room. For
         /// example, a width of 1200 against 1030 gives X = 85. Where there is no room, the axis
-        /// stays at 0 and container2 scrolls.
+        /// stays at 0 and scrollContainer scrolls.
         /// </summary>
         public void SetAppLocation()
         {
             Point point = new Point(0, 0);
-            if (container2.ClientSize.Width > container1.ClientSize.Width)
+            if (scrollContainer.ClientSize.Width > appContainer.ClientSize.Width)
             {
-                point.X = (container2.ClientSize.Width - container1.ClientSize.Width) / 2;
+                point.X = (scrollContainer.ClientSize.Width - appContainer.ClientSize.Width) / 2;
             }
 
-            if (container2.ClientSize.Height > container1.ClientSize.Height)
+            if (scrollContainer.ClientSize.Height > appContainer.ClientSize.Height)
             {
-                point.Y = (container2.ClientSize.Height - container1.ClientSize.Height) / 2;
+                point.Y = (scrollContainer.ClientSize.Height - appContainer.ClientSize.Height) / 2;
             }
 
-            if (!point.Equals(container1.Location))
+            if (!point.Equals(appContainer.Location))
             {
-                container1.Location = point;
+                appContainer.Location = point;
             }
         }
 

@@ -23,7 +23,7 @@ namespace PhotoCollage.Tests
             Assert.IsType<ChromeBrowserRequestHandler>(form.browser.RequestHandler);
             Assert.Contains(Cef.Settings.CefCustomSchemes, scheme => scheme.DomainName == "embedded.com");
             Assert.Contains(Cef.Settings.CefCustomSchemes, scheme => scheme.DomainName == Config.stickersUserVirtualDomain);
-            Assert.Equal(new Size(1030, 720), form.container1.Size);
+            Assert.Equal(new Size(1030, 720), form.appContainer.Size);
             Assert.True(form.Controls["loading"].Visible);
         }
 
@@ -86,7 +86,7 @@ namespace PhotoCollage.Tests
             form.currentAppScale = -1;
             Assert.Equal(1.1f, form.GetAppScale());
             form.SetAppSize();
-            Assert.Equal(new Size(1133, 792), form.container1.Size);
+            Assert.Equal(new Size(1133, 792), form.appContainer.Size);
 
             foreach (string outside in new[] { "90", "201", "abc" })
             {
@@ -103,13 +103,13 @@ namespace PhotoCollage.Tests
             MainForm form = StartMainForm();
 
             form.ClientSize = new Size(1200, 800);
-            Pump(() => form.container1.Location != Point.Empty);
-            Assert.Equal(new Point(85, 40), form.container1.Location);
+            Pump(() => form.appContainer.Location != Point.Empty);
+            Assert.Equal(new Point(85, 40), form.appContainer.Location);
 
             form.ClientSize = new Size(800, 600);
-            Pump(() => form.container1.Location == Point.Empty);
-            Assert.Equal(Point.Empty, form.container1.Location);
-            Assert.True(form.container2.HorizontalScroll.Visible);
+            Pump(() => form.appContainer.Location == Point.Empty);
+            Assert.Equal(Point.Empty, form.appContainer.Location);
+            Assert.True(form.scrollContainer.HorizontalScroll.Visible);
         }
 
         [Fact]
