@@ -589,8 +589,7 @@ namespace PhotoCollage
                     object regValue = rK.GetValue("Lang");
                     if (regValue != null)
                     {
-                        string langKey = (string)regValue;
-                        return langKey;
+                        return (string)regValue;
                     }
                 }
             }
