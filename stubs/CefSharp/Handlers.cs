@@ -102,12 +102,6 @@ namespace CefSharp
             return true;
         }
 
-        public bool AddItem(CefMenuCommand commandId, string label)
-        {
-            Items.Add(new MenuItem { CommandId = commandId, Label = label });
-            return true;
-        }
-
         public bool AddCheckItem(CefMenuCommand commandId, string label)
         {
             Items.Add(new MenuItem { CommandId = commandId, Label = label, IsCheckItem = true });

@@ -52,7 +52,7 @@ namespace PhotoCollage.Tests
             CustomMenuHandler handler = (CustomMenuHandler)form.browser.MenuHandler;
 
             MenuModel shortModel = new MenuModel();
-            shortModel.AddItem((CefMenuCommand)100, "Back");
+            shortModel.Items.Add(new MenuItem { CommandId = (CefMenuCommand)100, Label = "Back" });
             handler.OnBeforeContextMenu(form.browser, null, null, null, shortModel);
             Assert.Equal(new[] { "Zoom 100%", "Zoom 110%", "Zoom 120%", null, "English", "Français" }, shortModel.Items.Select(item => item.Label));
             Assert.Equal(new[] { true, false, false, false, true, false }, shortModel.Items.Select(item => item.Checked));
@@ -60,7 +60,7 @@ namespace PhotoCollage.Tests
             MenuModel longModel = new MenuModel();
             for (int i = 0; i < 12; i++)
             {
-                longModel.AddItem((CefMenuCommand)(100 + i), "Default " + i);
+                longModel.Items.Add(new MenuItem { CommandId = (CefMenuCommand)(100 + i), Label = "Default " + i });
             }
 
             handler.OnBeforeContextMenu(form.browser, null, null, null, longModel);
